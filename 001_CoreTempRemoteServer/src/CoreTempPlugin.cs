@@ -215,7 +215,7 @@ namespace CoreTempRemoteServer
 
         private void setupLogger()
         {
-            m_Logger = new Logger("ServerLogger", LoggingTargets.LOG_FILE);
+            m_Logger = new Logger("ServerLogger", LoggingTargets.TextFile);
             m_Logger.LogDateTime = true;
             // The logger is used from both the host's update calls and server events, so writes
             // must be serialized.

@@ -466,8 +466,7 @@ namespace TcpServer
                 r_Clients.Add(i_Client);
 				r_ClientInfoList.Add(s_TcpClientInfo);
 
-                // Passes Count, which is one past the new entry's zero-based index.
-                ClientEventArgs s_EventArgs = new ClientEventArgs(s_TcpClientInfo, r_Clients.Count);
+                ClientEventArgs s_EventArgs = new ClientEventArgs(s_TcpClientInfo, r_Clients.Count - 1);
 				if (ClientConnected != null)
 				{
 					ClientConnected(this, s_EventArgs);
@@ -520,8 +519,7 @@ namespace TcpServer
 				int s_Index = r_Clients.FindIndex(item => item == i_Client);
 				WriteLog(s_Index + ": Data recieved");
 
-                // Index here is the client count, not this client's position.
-                ClientEventArgs s_EventArgs = new ClientEventArgs(i_Data, r_ClientInfoList[s_Index], r_Clients.Count);				
+                ClientEventArgs s_EventArgs = new ClientEventArgs(i_Data, r_ClientInfoList[s_Index], s_Index);				
 				if (DataReceived != null)
 				{
 					DataReceived(this, s_EventArgs);

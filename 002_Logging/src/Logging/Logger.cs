@@ -241,6 +241,10 @@ namespace Logging
             {
                 Console.WriteLine(value);
             }
+            if ((LoggingTargets & LoggingTargets.Debug) == LoggingTargets.Debug)
+            {
+                System.Diagnostics.Debug.WriteLine(value);
+            }
             if ((LoggingTargets & LoggingTargets.TextFile) == LoggingTargets.TextFile)
             {
                 // Null when TextFile was not set at BeginLogging, so adding the target later
