@@ -24,8 +24,12 @@ namespace Tests
             return client;
         }
 
+        /// <summary>
+        /// StopServer comes after the clients have read, as the server's client threads have then
+        /// taken their streams.
+        /// </summary>
         [Fact]
-        public void SendDataReachesEveryClient()
+        public void SendDataReachesEveryClientAndStopServerEndsThem()
         {
             m_Server.StartServer();
             using (TcpClient first = connect())
@@ -34,8 +38,12 @@ namespace Tests
                 m_Server.SendData(new byte[] { (byte)'x', (byte)'a', (byte)'\n', (byte)'y' }, 1, 2);
                 Assert.Equal("a\n", TestNet.ReadLine(first));
                 Assert.Equal("a\n", TestNet.ReadLine(second));
+
+                m_Server.StopServer();
+                Assert.Empty(m_Server.Clients);
+                Assert.Equal(string.Empty, TestNet.ReadLine(first));
+                Assert.Equal(string.Empty, TestNet.ReadLine(second));
             }
-            m_Server.StopServer();
         }
 
         [Fact]
@@ -53,6 +61,7 @@ namespace Tests
             {
                 TcpClient second = connect();
                 TcpClientInfo secondInfo = m_Server.Clients[1];
+                Assert.True(TestNet.WaitFor(() => connected.Count == 2));
                 Assert.Equal(1, connected[1].Index);
                 Assert.Same(secondInfo, connected[1].TcpClientInfo);
 
@@ -90,24 +99,9 @@ namespace Tests
         {
             m_Server.StartServer();
             m_Server.Port = TestNet.FreePort();
-            using (connect())
-            {
-            }
+            connect().Close();
+            Assert.True(TestNet.WaitFor(() => m_Server.Clients.Count == 0));
             m_Server.StopServer();
-        }
-
-        [Fact]
-        public void StopServerDisconnectsEveryClient()
-        {
-            m_Server.StartServer();
-            using (TcpClient first = connect())
-            using (TcpClient second = connect())
-            {
-                m_Server.StopServer();
-                Assert.Empty(m_Server.Clients);
-                Assert.Equal(string.Empty, TestNet.ReadLine(first));
-                Assert.Equal(string.Empty, TestNet.ReadLine(second));
-            }
         }
     }
 }
