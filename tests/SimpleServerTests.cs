@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using Logging;
 using TcpServer;
 using Xunit;
 
@@ -44,6 +46,44 @@ namespace Tests
                 Assert.Equal(string.Empty, TestNet.ReadLine(first));
                 Assert.Equal(string.Empty, TestNet.ReadLine(second));
             }
+        }
+
+        [Fact]
+        public void SendDataKeepsTheOrderOfTheCalls()
+        {
+            m_Server.StartServer();
+            using (TcpClient client = connect())
+            {
+                for (int i = 0; i < 200; i++)
+                {
+                    byte[] line = Encoding.ASCII.GetBytes(i + "\n");
+                    m_Server.SendData(line, 0, line.Length);
+                }
+                for (int i = 0; i < 200; i++)
+                {
+                    Assert.Equal(i + "\n", TestNet.ReadLine(client));
+                }
+            }
+            m_Server.StopServer();
+        }
+
+        [Fact]
+        public void StartServerOnAPortInUseLogsTheErrorAndCanBeRetried()
+        {
+            Logger logger = new Logger("test", LoggingTargets.String);
+            logger.BeginLogging();
+            m_Server.Logger = logger;
+            TcpListener other = new TcpListener(IPAddress.Loopback, m_Port);
+            other.Start();
+            m_Server.StartServer();
+            Assert.True(TestNet.WaitFor(() => !m_Server.IsStarted));
+            Assert.Contains("Server Socket Exception", logger.LogText);
+
+            other.Stop();
+            m_Server.StartServer();
+            connect().Close();
+            Assert.True(TestNet.WaitFor(() => m_Server.Clients.Count == 0));
+            m_Server.StopServer();
         }
 
         [Fact]

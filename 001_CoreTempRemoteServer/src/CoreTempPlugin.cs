@@ -51,7 +51,7 @@ namespace CoreTempRemoteServer
         }
 
         /// <summary>
-        /// Closes the log when the plugin is collected, since nothing else here ends logging.
+        /// Closes the log when the plugin is collected without being stopped.
         /// </summary>
         ~CoreTempPlugin()
         {
@@ -108,6 +108,8 @@ namespace CoreTempRemoteServer
 
         eStartStatus IPlugin.Start()
         {
+            // Logging began with the plugin; this begins it again after a Stop.
+            m_Logger.LoggingEnabled = true;
             m_Server.StartServer();
             // The handler is attached after the server starts, so a client connecting in between
             // gets no immediate push and waits for the next host update.
@@ -136,6 +138,7 @@ namespace CoreTempRemoteServer
             // stopped.
             m_Server.ClientConnected -= server_ClientConnected;
             m_Server.StopServer();
+            m_Logger.EndLogging();
         }
 
         void IPlugin.Update(CoreTempSharedData Data)

@@ -12,13 +12,15 @@ namespace TcpServer
 {
 
 	/// <summary>
-	/// Carries the send arguments to the send thread, which takes a single object parameter.
+	/// Carries the send arguments to the send thread, which takes a single object parameter, and
+	/// the send thread started before it, which it waits for.
 	/// </summary>
 	internal class SendData
 	{
 		public byte[] buffer;
 		public int size;
 		public int offset;
+		public Thread previous;
 	}
 
 	/// <summary>
@@ -40,6 +42,7 @@ namespace TcpServer
 		private Logger m_Logger = null;
         private TcpListener m_Listener;
         private Thread m_Thread;
+        private Thread m_SendThread;
         private bool m_Started;
         private ushort m_Port;
         private IPAddress m_ListenIP;
@@ -79,8 +82,6 @@ namespace TcpServer
 				if (value <= 65535 && m_Port != value)
 				{
 					m_Port = value;
-					// Restarts even when the server was never started, which launches a listener
-					// thread.
 					restartListener();
 				}
 			}
@@ -107,9 +108,7 @@ namespace TcpServer
 		/// </summary>
 		public List<TcpClientInfo> Clients
 		{
-			// Copied without taking r_Locker, so it can race with client threads adding or
-			// removing entries.
-			get { return new List<TcpClientInfo>(r_ClientInfoList); }
+			get { lock (r_Locker) { return new List<TcpClientInfo>(r_ClientInfoList); } }
 		}
 
         public bool IsStarted
@@ -188,9 +187,10 @@ namespace TcpServer
         public void SendData(byte[] i_Buffer, int i_Offset, int i_Size)
         {
             SendData s_Data = new SendData { buffer = i_Buffer, offset = i_Offset, size = i_Size };
-			// Each call gets its own thread, so two quick calls may reach the clients in either
-			// order.
+			// Each call gets its own thread, which first waits for the previous call's thread, so
+			// the clients get the data in the order of the calls.
 			Thread SendDataThread = new Thread(sendDataThread) { Name = "Data Send Thread" };
+			s_Data.previous = Interlocked.Exchange(ref m_SendThread, SendDataThread);
 			SendDataThread.Start(s_Data);
         }
         
@@ -201,6 +201,12 @@ namespace TcpServer
 		private void sendDataThread(object i_Data)
         {
             SendData s_SendData = (SendData)i_Data;
+			if (s_SendData.previous != null)
+			{
+				s_SendData.previous.Join();
+				// Dropped once finished, so the threads do not hold each other in a chain.
+				s_SendData.previous = null;
+			}
 			// Failing clients are collected and removed only after the loop, because removing from
 			// r_Clients during the foreach would invalidate the enumerator.
 			Stack<TcpClient> s_Stack = null;
@@ -268,7 +274,11 @@ namespace TcpServer
 					// that removal were skipped this loop would never end.
 					while (r_Clients.Count > 0)
 					{
-						r_Clients[0].Client.Disconnect(false);
+						// A client that DisconnectClient already closed is only removed.
+						if (r_Clients[0].Connected)
+						{
+							r_Clients[0].Client.Disconnect(false);
+						}
 						r_Clients[0].Close();
 						OnClientDisconnected(r_Clients[0]);
 					}
@@ -282,13 +292,15 @@ namespace TcpServer
 		/// <param name="i_TcpClientInfo">The information of the client to disconnect.</param>
 		public void DisconnectClient(TcpClientInfo i_TcpClientInfo)
 		{
-			// Reads the list without r_Locker; the entry itself is removed later by the client
-			// thread once its Read fails.
-			int s_Index = r_ClientInfoList.FindIndex(item => item == i_TcpClientInfo);
-			if (s_Index >= 0)
+			// The entry itself is removed later by the client thread once its Read fails.
+			lock (r_Locker)
 			{
-				r_Clients[s_Index].Client.Disconnect(false);
-				r_Clients[s_Index].Close();
+				int s_Index = r_ClientInfoList.FindIndex(item => item == i_TcpClientInfo);
+				if (s_Index >= 0)
+				{
+					r_Clients[s_Index].Client.Disconnect(false);
+					r_Clients[s_Index].Close();
+				}
 			}
 		}
 
@@ -312,7 +324,10 @@ namespace TcpServer
 				// old thread before the new one starts.
 				m_Listener.Stop();
 				m_Listener = new TcpListener(m_ListenIP, m_Port);
-				startListener();
+				if (m_Started)
+				{
+					startListener();
+				}
 			}
 		}
 
@@ -354,8 +369,19 @@ namespace TcpServer
 			catch (SocketException s_ex)
 			{
 				// A SocketException is the expected result of Stop() interrupting AcceptTcpClient,
-				// so it is logged only as debug.
-				WriteLogDebug("Server Socket Exception: " + s_ex.Message);
+				// so it is logged only as debug, unless this is still the running server's
+				// listener: then it is an error, such as the port being in use.
+				lock (r_Locker)
+				{
+					if (m_Started && m_Thread == Thread.CurrentThread)
+					{
+						WriteLog("Server Socket Exception: " + s_ex.Message);
+					}
+					else
+					{
+						WriteLogDebug("Server Socket Exception: " + s_ex.Message);
+					}
+				}
 			}
 			catch (Exception ex)
 			{
@@ -363,12 +389,16 @@ namespace TcpServer
 			}
 			finally
 			{
-				// Only a deliberate stop cleans up; on an unexpected error m_Started stays true
-				// with no listener thread running.
-				if (!m_Started)
+				// A deliberate stop cleans up, and so does an error in the running server's
+				// listener, so that StartServer can start it again; a listener that
+				// restartListener replaced leaves the server running.
+				lock (r_Locker)
 				{
-					try { StopServer(); }
-					catch { }
+					if (!m_Started || m_Thread == Thread.CurrentThread)
+					{
+						try { StopServer(); }
+						catch { }
+					}
 				}
 			}
         }
@@ -418,7 +448,10 @@ namespace TcpServer
                 if(!s_ClientStream.DataAvailable)
                 {
                     s_ReceivedData.AddRange(new ArraySegment<byte>(s_TempBuffer, 0, s_NumberOfBytesRead));
-                    OnDataReceived(s_Client, s_ReceivedData.ToArray());
+                    lock (r_Locker)
+                    {
+                        OnDataReceived(s_Client, s_ReceivedData.ToArray());
+                    }
                     s_ReceivedData.Clear();
                 }
                 else
@@ -493,10 +526,7 @@ namespace TcpServer
 				r_Clients.Remove(i_Client);
 				r_ClientInfoList.RemoveAt(s_Index);
 
-                if (i_Client.Connected)
-                {
-                    i_Client.Close();
-                }
+                i_Client.Close();
 
 				if (ClientDisconnected != null)
 				{
@@ -514,8 +544,6 @@ namespace TcpServer
 		{
 			if (i_Client.Connected)
 			{
-				// Callers do not hold r_Locker, so the index may be -1 if the client was removed
-				// concurrently, and the lookup below would then throw.
 				int s_Index = r_Clients.FindIndex(item => item == i_Client);
 				WriteLog(s_Index + ": Data recieved");
 
