@@ -355,8 +355,8 @@ namespace TcpServer
 							OnClientConnected(s_Client);
 
 							//create a thread to handle communication with connected client
-							Thread SendDataThread = new Thread(handleClientComm) { Name = "Client Thread #" + (r_Clients.Count - 1) };
-							SendDataThread.Start(s_Client);
+							Thread s_ClientThread = new Thread(handleClientComm) { Name = "Client Thread #" + (r_Clients.Count - 1) };
+							s_ClientThread.Start(s_Client);
 						}
 						// If the server was stopped during this cycle, then break out of this while loop and go to the finally block
 						if (!m_Started)
