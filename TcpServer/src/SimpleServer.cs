@@ -77,9 +77,9 @@ namespace TcpServer
 			get { return m_Port; }
 			set
 			{
-				// A ushort is never above 65535, so only the equality check decides whether the
-				// listener restarts.
-				if (value <= 65535 && m_Port != value)
+				// A ushort is never above IPEndPoint.MaxPort, so only the equality check decides
+				// whether the listener restarts.
+				if (value <= IPEndPoint.MaxPort && m_Port != value)
 				{
 					m_Port = value;
 					restartListener();
